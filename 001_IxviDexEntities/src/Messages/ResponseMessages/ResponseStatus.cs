@@ -1,0 +1,10 @@
+namespace IxviDex.Entities.Messages.ResponseMessages
+{
+    public enum ResponseStatus
+    {
+        Successed,
+        Failed,
+        Canceled,
+        Warning
+    }
+}
