@@ -1,5 +1,6 @@
 using BradeLia.Common.Products;
 using BradeLia.UI.Extensions;
+using MitaVel.Helpers;
 using MitaVel.UI.Dialogs.ViewModels;
 using BradeLia_PipeServer;
 using BradeLia_PipeServer.Helpers.Enums;
@@ -97,8 +98,21 @@ namespace MitaVel
                     ReadCachedFailedOperations();
                 }
 
+                var mainDialogViewModel = new MainDialogViewModel(_plumber);
+                mainDialogViewModel.ShowMainWindow += onMainDialogShow;
+
                 // Started last, after the view model is built and the window is bound.
                 _plumber.Start();
+            }
+
+            private void onMainDialogShow(object? sender, EventArgs e)
+            {
+                _dispatcher.Invoke(() =>
+                {
+                    var mainDialog = WindowsManager.GetWindow<MitaVel.UI.Dialogs.MainDialog>();
+                    mainDialog.DataContext = sender;
+                    mainDialog.Show();
+                });
             }
 
             private void onMainViewShow(object sender, EventArgs e)

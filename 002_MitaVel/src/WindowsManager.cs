@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-namespace MitaVel
+namespace MitaVel.Helpers
 {
     /// <summary>
     /// Keeps at most one tracked window per type. A closed window drops out, so the next GetWindow
