@@ -123,6 +123,7 @@ public class PlumberTests
         Assert.Empty(answer.Drawings[1].Results);
         Assert.Equal(new[] { "w-1", "w-2" }, answer.FabProObjects.Single().Results.Select(r => r.GloballyUniqueId));
         Assert.All(answer.FabProObjects.Single().Results, r => Assert.True(r.Id > drawing.Id));
+        File.Delete(majPath);
     }
 
     [Fact]
