@@ -111,6 +111,9 @@ namespace BradeLia_PipeServer
                 var writer = new StreamWriter(pipe, new UTF8Encoding(false));
                 await writer.WriteLineAsync(JsonConvert.SerializeObject(response.AsResponseMessage()));
                 await writer.FlushAsync();
+                // On Windows the answer is lost if the pipe closes before the add-in has read it.
+                if (OperatingSystem.IsWindows())
+                    pipe.WaitForPipeDrain();
             }
         }
 

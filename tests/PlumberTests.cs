@@ -127,6 +127,38 @@ public class PlumberTests
     }
 
     [Fact]
+    public async Task AProxyErrorOnWorkItemsIsSkippedAndAnotherErrorFails()
+    {
+        var port = freePort();
+        using var service = new HttpListener();
+        service.Prefixes.Add($"http://127.0.0.1:{port}/");
+        service.Start();
+        var proxyPage = "<title>502 Proxy Error</title><p>The proxy server received an invalid response from an upstream server.</p>";
+        _ = Task.Run(async () =>
+        {
+            while (service.IsListening)
+            {
+                var context = await service.GetContextAsync();
+                var path = context.Request.Url.AbsolutePath;
+                var (status, body) = path.EndsWith("fabpro") || path.EndsWith("conduits") ? (502, proxyPage) : (201, "{\"id\": 1}");
+                context.Response.StatusCode = status;
+                context.Response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes(body));
+                context.Response.Close();
+            }
+        });
+        var proxied = package(5, "E1");
+        proxied.FabProObjects.Add(new FabProDataMessage { GloballyUniqueId = "w-5" });
+        proxied.ConduitBends.Add(new ConduitDataMessage { GloballyUniqueId = "c-5" });
+
+        var answer = await send(new BatchInitialMessage("Model", "Job", false, $"http://127.0.0.1:{port}"), proxied);
+
+        Assert.Contains("5 FabProObjects Success", events);
+        Assert.Contains("5 ConduitBendData Failed Bad Gateway", events);
+        Assert.Equal(ResponseStatus.Failed, answer.Status);
+        Assert.Empty(answer.FabProObjects.Single().Results);
+    }
+
+    [Fact]
     public async Task CancelingABatchCancelsWhatRemains()
     {
         var port = freePort();
