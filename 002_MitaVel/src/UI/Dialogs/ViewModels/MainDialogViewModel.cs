@@ -44,33 +44,38 @@ internal class MainDialogViewModel : ViewModelBase
     {
         if (e is OnServiceProcessingStartedEventArgs args)
         {
-            // One row per pipe name: a new start for a known pipe resets that row instead of
-            // adding another.
-            OperationProgressControlViewModel? operation = this.operations.FirstOrDefault(o => o.PipeName.Equals(args.PipeName));
-            if (operation != null)
+            // Looked up and added on the dispatcher thread, where rows are removed too, so no lookup
+            // runs while the collection changes and two starts for one pipe add one row. The
+            // collection is modified there, otherwise we get a cross-thread operation exception.
+            Dispatcher.Invoke(() =>
             {
-                // Re-initialize existing operation with new data
-                operation.Initialize(args.PipeName, args.DataType, args.Max);
-                return;
-            }
+                // One row per pipe name: a new start for a known pipe resets that row instead of
+                // adding another.
+                OperationProgressControlViewModel? operation = this.operations.FirstOrDefault(o => o.PipeName.Equals(args.PipeName));
+                if (operation != null)
+                {
+                    // Re-initialize existing operation with new data
+                    operation.Initialize(args.PipeName, args.DataType, args.Max);
+                    return;
+                }
 
-            // Grouped args reach this point only if they derive from
-            // OnServiceProcessingStartedEventArgs, since the outer check runs first.
-            if (e is OnServiceGroupProcessingStartedEventArgs groupStart)
-            {
-                operation = new OperationProgressGroupedControlViewModel(groupStart.JobId, groupStart.PackageId, groupStart.PipeName, groupStart.DataType, groupStart.Max);
-            }
-            else
-            {
-                operation = new OperationProgressControlViewModel(args.PipeName, args.DataType, args.Max);
-            }
+                // Grouped args reach this point only if they derive from
+                // OnServiceProcessingStartedEventArgs, since the outer check runs first.
+                if (e is OnServiceGroupProcessingStartedEventArgs groupStart)
+                {
+                    operation = new OperationProgressGroupedControlViewModel(groupStart.JobId, groupStart.PackageId, groupStart.PipeName, groupStart.DataType, groupStart.Max);
+                }
+                else
+                {
+                    operation = new OperationProgressControlViewModel(args.PipeName, args.DataType, args.Max);
+                }
 
-            operation.OperationIsClosed += OnOperationIsClosed;
-            operation.OperationIsCanceled += OnOperationIsCanceled;
+                operation.OperationIsClosed += OnOperationIsClosed;
+                operation.OperationIsCanceled += OnOperationIsCanceled;
 
-            // The collection is modified on the dispatcher thread, otherwise we get a cross-thread operation exception when adding a new item
-            Dispatcher.Invoke(() => this.operations.Add(operation));
-            OnPropertyChanged(nameof(Operations));
+                this.operations.Add(operation);
+                OnPropertyChanged(nameof(Operations));
+            });
         }
     }
 
@@ -78,7 +83,7 @@ internal class MainDialogViewModel : ViewModelBase
     {
         if (e is OnServiceProcessingProgressEventArgs args)
         {
-            OperationProgressControlViewModel? operation = this.operations.FirstOrDefault(o => o.PipeName.Equals(args.PipeName));
+            OperationProgressControlViewModel? operation = Dispatcher.Invoke(() => this.operations.FirstOrDefault(o => o.PipeName.Equals(args.PipeName)));
             // Reports for a pipe without a row are ignored.
             operation?.UpdateProgress(args.Successes, args.Fails);
         }
@@ -87,7 +92,7 @@ internal class MainDialogViewModel : ViewModelBase
     {
         if (e is OnServiceProcessingFinishedEventArgs args)
         {
-            OperationProgressControlViewModel? operation = this.operations.FirstOrDefault(o => o.PipeName.Equals(args.PipeName));
+            OperationProgressControlViewModel? operation = Dispatcher.Invoke(() => this.operations.FirstOrDefault(o => o.PipeName.Equals(args.PipeName)));
             operation?.EndProgress(args.Successes, args.Fails, args.ElapsedTime);
         }
     }

@@ -88,7 +88,10 @@ internal class MainViewModel : ViewModelBase
         }
     }
 
-    private BatchViewModel? findBatch(Guid batchGuid) => Batches.FirstOrDefault(b => b.BatchGuid == batchGuid);
+    /// <summary>
+    /// Looked up on the dispatcher, where batches are added and removed.
+    /// </summary>
+    private BatchViewModel? findBatch(Guid batchGuid) => _dispatcher!.Invoke(() => Batches.FirstOrDefault(b => b.BatchGuid == batchGuid));
 
     private void onBatchStarted(object? sender, BatchEventArgs e)
     {
