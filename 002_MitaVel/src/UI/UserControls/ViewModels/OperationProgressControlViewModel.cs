@@ -92,6 +92,7 @@ namespace MitaVel.UI.UserControls.ViewModels
         /// </summary>
         internal void Initialize(string pipeName, string dataName, int max)
         {
+            timer?.Dispose();
             stopwatch = Stopwatch.StartNew();
             // Due time 0 gives an immediate first tick, then one every 1000 ms; the callback runs
             // on a thread-pool thread, not the UI thread.
@@ -126,6 +127,10 @@ namespace MitaVel.UI.UserControls.ViewModels
 
         internal void EndProgress(int success, int failed, long time)
         {
+            // A canceled row keeps its cancel text.
+            if (!IsRunning)
+                return;
+
             IsRunning = false;
             // Fills the bar even when fewer progress reports arrived than MaxValue.
             CurrentValue = MaxValue;
@@ -143,13 +148,15 @@ namespace MitaVel.UI.UserControls.ViewModels
 
         /// <summary>
         /// Acts only while running, so repeated clicks or a click after EndProgress raise no second
-        /// cancel.
+        /// cancel. Stops the timer, so no tick overwrites the cancel text.
         /// </summary>
         private void CancelOperation()
         {
             if (IsRunning)
             {
                 IsRunning = false;
+                timer.Dispose();
+                stopwatch.Stop();
                 CurrentValue = 0;
                 Time = "Operation is canceled.";
                 OperationIsCanceled?.Invoke(this, EventArgs.Empty);
