@@ -273,8 +273,8 @@ namespace MitaVel.UI.UserControls.ViewModels
         }
 
         /// <summary>
-        /// Precedence: an empty batch or all None gives None, then all Success, then any Uploading,
-        /// then any Canceled, else Failed. For example, Success+Canceled gives Canceled, and
+        /// Precedence: an empty batch or all None gives None, then all Success, then any Uploading
+        /// or None (a package still queued), then any Canceled, else Failed. For example, Success+Canceled gives Canceled, and
         /// Success+Failed gives Failed.
         /// </summary>
         private OperationStatus getBatchStatus()
@@ -289,7 +289,7 @@ namespace MitaVel.UI.UserControls.ViewModels
                 {
                     return OperationStatus.Success;
                 }
-                else if (Packages.Any(p => p.Status == OperationStatus.Uploading))
+                else if (Packages.Any(p => p.Status == OperationStatus.Uploading || p.Status == OperationStatus.None))
                 {
                     return OperationStatus.Uploading;
                 }

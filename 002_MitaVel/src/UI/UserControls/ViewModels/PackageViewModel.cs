@@ -174,9 +174,9 @@ internal class PackageViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Precedence: all None, then all Success, then any Canceled, then any Uploading. Canceled
-    /// outranks Uploading, and any other mix, such as Success with Failed, yields Failed. An empty
-    /// list yields None.
+    /// Precedence: all None, then all Success, then any Canceled, then any Uploading or None (an
+    /// operation still to come). Canceled outranks Uploading, and any other mix, such as Success
+    /// with Failed, yields Failed. An empty list yields None.
     /// </summary>
     private OperationStatus getPackageStatus()
     {
@@ -191,7 +191,7 @@ internal class PackageViewModel : ViewModelBase
             if (Operations.Any(o => o.Status == OperationStatus.Canceled))
                 return OperationStatus.Canceled;
 
-            if (Operations.Any(o => o.Status == OperationStatus.Uploading))
+            if (Operations.Any(o => o.Status == OperationStatus.Uploading || o.Status == OperationStatus.None))
                 return OperationStatus.Uploading;
 
             return OperationStatus.Failed;
