@@ -260,7 +260,8 @@ namespace MitaVel
             }
 
             /// <summary>
-            /// The cache is hooked to the view model only when the file exists.
+            /// The saved cache is read only when the file exists; MainViewModel.Initialize hooks the
+            /// cache to the view model on every start, so the first run records failures too.
             /// </summary>
             private void ReadCachedFailedOperations()
             {
