@@ -274,8 +274,8 @@ namespace MitaVel.UI.UserControls.ViewModels
 
         /// <summary>
         /// Precedence: an empty batch or all None gives None, then all Success, then any Uploading
-        /// or None (a package still queued), then any Canceled, else Failed. For example, Success+Canceled gives Canceled, and
-        /// Success+Failed gives Failed.
+        /// or None (a package still queued), then any Canceled, else Failed. For example,
+        /// Success+Canceled gives Canceled, and Success+Failed gives Failed.
         /// </summary>
         private OperationStatus getBatchStatus()
         {
