@@ -37,8 +37,8 @@ namespace IxviDex.Entities.Requests
         {
             // The id becomes its decimal text, e.g. 42 becomes "42"; without a value the field is
             // omitted.
-            Job_ids = jobId.HasValue && jobId.HasValue ? jobId.ToString() : null;
-            Package_ids = packageId.HasValue && packageId.HasValue ? packageId.ToString() : null;
+            Job_ids = jobId.HasValue ? jobId.ToString() : null;
+            Package_ids = packageId.HasValue ? packageId.ToString() : null;
             // Ids are joined with commas, e.g. 3, 7, 12 becomes "3,7,12". A null entry in the list
             // adds nothing between its commas. A null or empty list omits the field.
             Drawing_ids = drawingIds != null && drawingIds.Any()
