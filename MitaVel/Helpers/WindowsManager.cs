@@ -38,7 +38,7 @@ namespace MitaVel.Helpers
         {
             T? window = windows.OfType<T>().FirstOrDefault();
 
-            if (Equals(window, null))
+            if (window is null)
             {
                 // Requires a public parameterless constructor. Instances that are not Windows are
                 // returned but never tracked.

@@ -174,7 +174,7 @@ namespace MitaVel.UI.UserControls.ViewModels
 
             if (package is not null)
             {
-                package?.UpdateOperationStatus(dataType, status, statusMessage);
+                package.UpdateOperationStatus(dataType, status, statusMessage);
 
                 // These derived properties have no setters, so they are notified by hand. Any new
                 // derived property must be added here.

@@ -148,7 +148,7 @@ internal class PackageViewModel : ViewModelBase
         OperationViewModel operation = Operations.FirstOrDefault(o => o.DataType == dataType);
         if (operation != null)
         {
-            operation?.UpdateOperationStatus(status, statusMessage);
+            operation.UpdateOperationStatus(status, statusMessage);
 
             // ProgressCurrent counts Uploading reports, so a repeated Uploading for the same type
             // counts again.
