@@ -106,15 +106,13 @@ namespace MitaVel.UI.UserControls.ViewModels
             CurrentValue = 0;
             SuccessCount = $"Success: 0 of {MaxValue}";
             FailedCount = $"Failed: 0 of {MaxValue}";
-            Time = $"Time:";
+            Time = "Time:";
         }
 
         private void Timer_Tick(object? state)
         {
             // Example: 83,456 ms elapsed shows as "01:23".
-            TimeSpan t = TimeSpan.FromMilliseconds(stopwatch.ElapsedMilliseconds);
-            string elasedTime = t.ToString("mm\\:ss");
-            Time = $"Time: {elasedTime}";
+            Time = $"Time: {TimeSpan.FromMilliseconds(stopwatch.ElapsedMilliseconds):mm\\:ss}";
         }
 
         internal void UpdateProgress(int success, int failed)
@@ -141,9 +139,7 @@ namespace MitaVel.UI.UserControls.ViewModels
             stopwatch.Stop();
 
             // The final time includes hundredths: 83,456 ms shows as "01:23.45".
-            TimeSpan t = TimeSpan.FromMilliseconds(stopwatch.ElapsedMilliseconds);
-            string elasedTime = t.ToString("mm\\:ss\\.ff");
-            Time = $"Time: {elasedTime}";
+            Time = $"Time: {TimeSpan.FromMilliseconds(stopwatch.ElapsedMilliseconds):mm\\:ss\\.ff}";
         }
 
         /// <summary>
