@@ -133,7 +133,7 @@ namespace MitaVel
                             // open. In that case there is nothing to cancel.
                             if (_mainViewModel.IsDataProcessing)
                             {
-                                disposeUiIfNesesery();
+                                disposeUiIfNecessary();
 
                                 await PipesCache.CancelAllAsync();
                             }
@@ -173,7 +173,7 @@ namespace MitaVel
                         File.WriteAllText(failedOperationsFilePath, failedOperationJson);
                     }
                 }
-                disposeUiIfNesesery();
+                disposeUiIfNecessary();
 
                 // Don't dispose plumber! Application.Exit is this app wide dispose event
                 Application.Exit();
@@ -183,7 +183,7 @@ namespace MitaVel
             /// The guard makes this repeatable: once the windows are closed and the icon is hidden,
             /// it skips, so the icon is never disposed twice.
             /// </summary>
-            private void disposeUiIfNesesery()
+            private void disposeUiIfNecessary()
             {
                 if (!WindowsManager.IsClosed() || _trayIcon.Visible)
                 {

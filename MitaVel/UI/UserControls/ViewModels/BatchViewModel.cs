@@ -153,7 +153,7 @@ namespace MitaVel.UI.UserControls.ViewModels
             ReuploadCommand = new RelayCommand(() => { reuploadCommand(); }, () => { return Packages.Any(b => b.Reuploadable); });
         }
 
-        private long _timeEllapsed;
+        private long _timeElapsed;
 
         internal BatchViewModel(string modelName, string jobName, DateTime time, Guid batchGuid) : this()
         {
@@ -192,12 +192,12 @@ namespace MitaVel.UI.UserControls.ViewModels
             ProgressCurrent++;
         }
 
-        internal void UpdateBatchTotalTime(long timeEllapsed)
+        internal void UpdateBatchTotalTime(long timeElapsed)
         {
             // Zero is treated as "no value" and ignored.
-            if (timeEllapsed != default)
+            if (timeElapsed != default)
             {
-                _timeEllapsed = timeEllapsed;
+                _timeElapsed = timeElapsed;
                 OnPropertyChanged(nameof(StatusMessage));
                 OnPropertyChanged(nameof(StatusIsNotEmpty));
             }
@@ -212,13 +212,13 @@ namespace MitaVel.UI.UserControls.ViewModels
         {
             var progressMax = 0;
 
-            foreach (var _package in packages)
+            foreach (var package in packages)
             {
-                if (_package.Drawings.Any())
+                if (package.Drawings.Any())
                 {
                     _dispatcher.Invoke(() =>
                     {
-                        Packages.Add(new PackageViewModel(BatchGuid, _package));
+                        Packages.Add(new PackageViewModel(BatchGuid, package));
                     });
                     progressMax++;
                 }
