@@ -1,5 +1,3 @@
-using MitaVel.UI.UserControls.ViewModels;
-
 namespace MitaVel.UI.UserControls.ViewModels;
 
 /// <summary>
